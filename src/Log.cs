@@ -77,9 +77,9 @@ namespace RalvaVio.Automation.Library.HxDriverLib {
         {
             get
             {
-                // Gives StartupDir\Logs\yyyyMMdd\InfoLogyyyyMMdd.log, with one folder and one file
+                // Gives StartupDir/Logs/yyyyMMdd/InfoLogyyyyMMdd.log, with one folder and one file
                 // per day. DateTime.Now is read again on every access.
-                return StrStartupPath + @"\Logs\" + DateTime.Now.ToString("yyyyMMdd") + @"\InfoLog" + DateTime.Now.ToString("yyyyMMdd") + ".log";
+                return StrStartupPath + "/Logs/" + DateTime.Now.ToString("yyyyMMdd") + "/InfoLog" + DateTime.Now.ToString("yyyyMMdd") + ".log";
             }
         }
 
@@ -90,7 +90,7 @@ namespace RalvaVio.Automation.Library.HxDriverLib {
         {
             get
             {
-                return StrStartupPath + @"\Logs\" + DateTime.Now.ToString("yyyyMMdd") + @"\DebugLog" + DateTime.Now.ToString("yyyyMMdd") + ".log";
+                return StrStartupPath + "/Logs/" + DateTime.Now.ToString("yyyyMMdd") + "/DebugLog" + DateTime.Now.ToString("yyyyMMdd") + ".log";
             }
         }
 
@@ -101,7 +101,7 @@ namespace RalvaVio.Automation.Library.HxDriverLib {
         {
             get
             {
-                return StrStartupPath + @"\Logs\" + DateTime.Now.ToString("yyyyMMdd") + @"\AlarmLog" + DateTime.Now.ToString("yyyyMMdd") + ".log";
+                return StrStartupPath + "/Logs/" + DateTime.Now.ToString("yyyyMMdd") + "/AlarmLog" + DateTime.Now.ToString("yyyyMMdd") + ".log";
             }
         }
 
@@ -139,7 +139,7 @@ namespace RalvaVio.Automation.Library.HxDriverLib {
             {
                 // The day folder is created on first use, because StreamWriter does not create
                 // missing directories.
-                string path = StrStartupPath + @"\Logs\" + DateTime.Now.ToString("yyyyMMdd");
+                string path = StrStartupPath + "/Logs/" + DateTime.Now.ToString("yyyyMMdd");
 
                 if (!Directory.Exists(path))
                 {
@@ -183,7 +183,7 @@ namespace RalvaVio.Automation.Library.HxDriverLib {
                 DebugLogWriteLock.EnterWriteLock();
                 try
                 {
-                    string path = StrStartupPath + @"\Logs\" + DateTime.Now.ToString("yyyyMMdd");
+                    string path = StrStartupPath + "/Logs/" + DateTime.Now.ToString("yyyyMMdd");
 
 
                     //默认使用UTF-8 编码格式进行文件输出，不然会出现乱码
@@ -223,7 +223,7 @@ namespace RalvaVio.Automation.Library.HxDriverLib {
             AlarmLogWriteLock.EnterWriteLock();
             try
             {
-                string path = StrStartupPath + @"\Logs\" + DateTime.Now.ToString("yyyyMMdd");
+                string path = StrStartupPath + "/Logs/" + DateTime.Now.ToString("yyyyMMdd");
 
 
                 //默认使用UTF-8 编码格式进行文件输出，不然会出现乱码
