@@ -11,6 +11,8 @@ namespace HxDriverLib.Tests
     {
         private static int Line([CallerLineNumber] int line = 0) => line;
 
+        private static string Names(FileSystemInfo[] items) => string.Join(",", Array.ConvertAll(items, item => item.Name));
+
         [Fact]
         public void LoggerWritesInfoDebugAndAlarmLogs()
         {
@@ -64,22 +66,22 @@ namespace HxDriverLib.Tests
             DirectoryInfo[] dirs = dir.GetDirectories();
 
             logger.SortAsFileNameXY(ref files);
-            Assert.Equal("a.txt,b.txt,c.txt", string.Join(",", Array.ConvertAll(files, f => f.Name)));
+            Assert.Equal("a.txt,b.txt,c.txt", Names(files));
             logger.SortAsFileNameYX(ref files);
-            Assert.Equal("c.txt,b.txt,a.txt", string.Join(",", Array.ConvertAll(files, f => f.Name)));
+            Assert.Equal("c.txt,b.txt,a.txt", Names(files));
             logger.SortAsFileCreationTimeXY(ref files);
-            Assert.Equal("b.txt,a.txt,c.txt", string.Join(",", Array.ConvertAll(files, f => f.Name)));
+            Assert.Equal("b.txt,a.txt,c.txt", Names(files));
             logger.SortAsFileCreationTimeYX(ref files);
-            Assert.Equal("c.txt,a.txt,b.txt", string.Join(",", Array.ConvertAll(files, f => f.Name)));
+            Assert.Equal("c.txt,a.txt,b.txt", Names(files));
 
             logger.SortAsFolderNameXY(ref dirs);
-            Assert.Equal("a_dir,b_dir,c_dir", string.Join(",", Array.ConvertAll(dirs, d => d.Name)));
+            Assert.Equal("a_dir,b_dir,c_dir", Names(dirs));
             logger.SortAsFolderNameYX(ref dirs);
-            Assert.Equal("c_dir,b_dir,a_dir", string.Join(",", Array.ConvertAll(dirs, d => d.Name)));
+            Assert.Equal("c_dir,b_dir,a_dir", Names(dirs));
             logger.SortAsFolderCreationTimeXY(ref dirs);
-            Assert.Equal("b_dir,a_dir,c_dir", string.Join(",", Array.ConvertAll(dirs, d => d.Name)));
+            Assert.Equal("b_dir,a_dir,c_dir", Names(dirs));
             logger.SortAsFolderCreationTimeYX(ref dirs);
-            Assert.Equal("c_dir,a_dir,b_dir", string.Join(",", Array.ConvertAll(dirs, d => d.Name)));
+            Assert.Equal("c_dir,a_dir,b_dir", Names(dirs));
         }
     }
 }
