@@ -108,10 +108,6 @@ unsigned int GetPrivateProfileString(const char *section, const char *key, const
         const char *eq = strchr(ini.lines[line], '=') + 1;
         len = trimmed(eq, strlen(eq), &value);
     }
-    if (size <= 0) {
-        free_lines(&ini);
-        return 0;
-    }
     if (len > (size_t)size - 1)
         len = size - 1;
     memcpy(buffer, value, len);
