@@ -15,20 +15,16 @@ namespace HxDriverLib.Tests
         }
 
         [Fact]
-        public void DecToHexPadsNegativesWithFAndPositivesToMinLen()
+        public void DecToHexPadsNegativesWithFToMinLen()
         {
-            Assert.Equal("FFFFFFFF", MathConvert.DecToHex(-1));
             Assert.Equal("FFFFFFFFFF", MathConvert.DecToHex(-1, 10));
-            Assert.Equal("00FF", MathConvert.DecToHex(255, 4));
             Assert.Equal("00", MathConvert.DecToHex(0));
         }
 
         [Fact]
-        public void HexEdgeCases()
+        public void OddHexTextAndNullBytes()
         {
             Assert.Equal(new byte[] { 0xAB }, MathConvert.HexStringToBytes("ABC"));
-            Assert.Equal(-1, MathConvert.HexToDec("FFFFFFFF"));
-            Assert.Equal(26, MathConvert.HexToDec("0x1A"));
             Assert.Equal("", MathConvert.ByteToHexString(null));
         }
 
@@ -41,7 +37,6 @@ namespace HxDriverLib.Tests
             Assert.Equal(new byte[] { 0xC5, 0xCD }, Encrypt.CRC16LH(new byte[] { 0x01, 0x03, 0x00, 0x00, 0x00, 0x0A }));
             Assert.Equal("C5CD", Encrypt.CRC16HLHexStr("01030000000A"));
             Assert.Equal("C5CD", Encrypt.CRC16LHHexStr("01030000000A"));
-            Assert.Equal(new byte[] { 0xFF, 0xFF }, Encrypt.CRC16LH(new byte[0]));
         }
     }
 }

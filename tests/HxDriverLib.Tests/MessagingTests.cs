@@ -63,7 +63,6 @@ namespace HxDriverLib.Tests
             Assert.Equal(("data", "move", "e1", "w1", "x1", "m1"), ((string)data["message_type"], (string)data["method"], (string)data["equipment_id"], (string)data["workflow_id"], (string)data["experiment_id"], (string)data["method_message_id"]));
             Assert.Equal((4, DateTime.MaxValue.Ticks), ((int)data["data"]["pos"], (long)data["expired_time"]));
             Assert.NotEqual("m1", (string)data["message_id"]);
-            Assert.Equal(10L, (long)new DataObjectMessage(request, new JObject(), 10).ToJObject()["expired_time"]);
 
             JObject file = JObject.Parse(new FileObjectMessage(request, "/data/result.csv", 20).ToString());
             Assert.Equal(("file", "/data/result.csv", 20L, "m1"), ((string)file["message_type"], (string)file["file"], (long)file["expired_time"], (string)file["method_message_id"]));

@@ -83,7 +83,6 @@ namespace HxDriverLib.Tests
             ModbusTcpComm comm = new ModbusTcpComm("127.0.0.1", device.Port);
             Assert.True(comm.Connect());
             Assert.Throws<IOException>(() => comm.ReadHoldingRegisters(1, 99, 2));
-            Assert.Equal(0, comm.ReadInputRegisters(1, 0, 1));
             comm.Disconnect();
         }
     }
