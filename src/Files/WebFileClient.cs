@@ -23,6 +23,7 @@ namespace RalvaVio.Automation.Library.HxDriverLib.Files
 
         WebClient _client;
         bool isDownloading = false;
+        Exception downloadError;
 
         private WebFileClient() {
             _client = new WebClient();
@@ -31,22 +32,35 @@ namespace RalvaVio.Automation.Library.HxDriverLib.Files
 
         private void OnDownloadCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
         {
+            downloadError = e.Error;
             isDownloading = false;
         }
 
         /// <summary>
-        /// Polls every 100 ms until the completed event clears the flag. The event also fires on
-        /// failure or cancel, so those end the wait without an exception.
+        /// Polls every 100 ms until the completed event clears the flag, then throws the error of a
+        /// failed download. The download starts with no synchronization context, so the event is
+        /// raised on a pool thread and not posted to this blocked one.
         /// </summary>
         private void Download(string url, string path)
         {
             isDownloading = true;
-            _client.DownloadFileAsync(new Uri(url), path);
+            SynchronizationContext context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            try
+            {
+                _client.DownloadFileAsync(new Uri(url), path);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+            }
 
             while (isDownloading)
             {
                 Thread.Sleep(100);
             }
+            if (downloadError != null)
+                throw downloadError;
         }
     }
 }

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Net;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using RalvaVio.Automation.Library.HxDriverLib.Files;
 using Xunit;
@@ -9,8 +10,16 @@ namespace HxDriverLib.Tests
 {
     public class WebFileClientTests
     {
+        /// <summary>
+        /// Like a blocked UI thread, runs nothing that is posted to it.
+        /// </summary>
+        private class HeldContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) { }
+        }
+
         [Fact]
-        public void DownloadsServedFilesAndReturnsOnNotFound()
+        public void DownloadsServedFilesAndThrowsOnNotFound()
         {
             string dir = Directory.CreateTempSubdirectory("hxdriverlib").FullName;
             string url = $"http://127.0.0.1:{ModbusDevice.FreePort()}/";
@@ -34,12 +43,19 @@ namespace HxDriverLib.Tests
             {
                 WebFileClient.DownloadFile(url + "one.txt", Path.Combine(dir, "one.txt"));
                 WebFileClient.DownloadFile(url + "two.csv", Path.Combine(dir, "two.csv"));
-                string missing = Path.Combine(dir, "missing.txt");
-                WebFileClient.DownloadFile(url + "missing.txt", missing);
+                Assert.Throws<WebException>(() => WebFileClient.DownloadFile(url + "missing.txt", Path.Combine(dir, "missing.txt")));
 
                 Assert.Equal("first file", File.ReadAllText(Path.Combine(dir, "one.txt")));
                 Assert.Equal("a,b\n1,2\n", File.ReadAllText(Path.Combine(dir, "two.csv")));
-                Assert.True(!File.Exists(missing) || File.ReadAllText(missing) == "");
+
+                Thread caller = new Thread(() =>
+                {
+                    SynchronizationContext.SetSynchronizationContext(new HeldContext());
+                    WebFileClient.DownloadFile(url + "one.txt", Path.Combine(dir, "again.txt"));
+                }) { IsBackground = true };
+                caller.Start();
+                Assert.True(caller.Join(10000));
+                Assert.Equal("first file", File.ReadAllText(Path.Combine(dir, "again.txt")));
             }
             finally
             {
