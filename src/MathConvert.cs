@@ -204,14 +204,12 @@ namespace RalvaVio.Automation.Library.HxDriverLib {
         #region CRC16
 
         /// <summary>
-        /// CRC16(低位在前) 返回16进制字符串
+        /// CRC16(高位在前) 返回16进制字符串
         /// </summary>
         /// <param name="hexStr"></param>
         /// <returns></returns>
         public static string CRC16HLHexStr(string hexStr)
         {
-            // Computes the same bytes in the same order as CRC16LHHexStr, so both return the same
-            // string.
             var pDataBytes = MathConvert.HexStringToBytes(hexStr);
             UInt16 crc = 0xFFFF;
             UInt16 polynomial = 0xA001;//0xA001
@@ -234,7 +232,8 @@ namespace RalvaVio.Automation.Library.HxDriverLib {
             }
 
             var result = BitConverter.GetBytes(crc);
-            // Four hex characters, low byte first, e.g. 0x4B37 → "374B".
+            Array.Reverse(result);
+            // Four hex characters, high byte first, e.g. 0x4B37 → "4B37".
             return MathConvert.ByteToHexString(result);
         }
 

@@ -35,7 +35,7 @@ namespace HxDriverLib.Tests
             // The Modbus frame 01 03 00 00 00 0A ends in C5 CD, low byte first.
             Assert.Equal(new byte[] { 0xC5, 0xCD }, Encrypt.CRC16LH("01030000000A"));
             Assert.Equal(new byte[] { 0xC5, 0xCD }, Encrypt.CRC16LH(new byte[] { 0x01, 0x03, 0x00, 0x00, 0x00, 0x0A }));
-            Assert.Equal("C5CD", Encrypt.CRC16HLHexStr("01030000000A"));
+            Assert.Equal("CDC5", Encrypt.CRC16HLHexStr("01030000000A"));
             Assert.Equal("C5CD", Encrypt.CRC16LHHexStr("01030000000A"));
         }
     }
