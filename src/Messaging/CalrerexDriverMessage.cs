@@ -215,7 +215,7 @@ namespace RalvaVio.Automation.Library.HxDriverLib.Messaging
             if(this.MessageType == MESSAGE_TYPE_TASK || this.MessageType == MESSAGE_TYPE_QUERY)
             {
 
-                m_jsonParameters = (JObject)jsonMsgObject["parameters"];
+                m_jsonParameters = jsonMsgObject.Value<JObject>("parameters");
                 m_iEstimateTime = jsonMsgObject.Value<int>("estimate_time");
 
                 m_iTimeout = jsonMsgObject.Value<int>("timeout");
@@ -360,7 +360,7 @@ namespace RalvaVio.Automation.Library.HxDriverLib.Messaging
             // METHOD_STATUS_NULL and null error fields.
             if (MessageType == MESSAGE_TYPE_FINISH)
             {
-                m_jsonData = (JObject)jMsgObject["data"];
+                m_jsonData = jMsgObject.Value<JObject>("data");
 
                 m_iMethodStatus = jMsgObject.Value<int>("method_status");
 

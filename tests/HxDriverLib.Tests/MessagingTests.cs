@@ -32,6 +32,8 @@ namespace HxDriverLib.Tests
             ReqMessage troubleshoot = new ReqMessage("{" + Head + "," + Work + ",\"message_type\":3,\"parameters\":{\"q\":1},\"troubleshoot\":4}");
             Assert.Equal(("move", 4, 0), (troubleshoot.Method, troubleshoot.Troubleshoot, troubleshoot.Timeout));
             Assert.Null(troubleshoot.Parameters);
+
+            Assert.Null(new ReqMessage("{" + Head + "," + Work + ",\"message_type\":1,\"parameters\":null,\"estimate_time\":5,\"timeout\":60}").Parameters);
         }
 
         [Fact]
@@ -50,8 +52,9 @@ namespace HxDriverLib.Tests
             Assert.True((bool)completed.Data["ok"]);
             Assert.Equal(DateTime.MaxValue.Ticks, completed.ExpiredTime);
 
-            ResMessage failed = new ResMessage("{" + head + "," + work + ",\"message_type\":5,\"method_status\":3,\"data\":{},\"error_code\":\"E7\",\"error_text\":\"jammed\",\"troubleshoot\":2}");
+            ResMessage failed = new ResMessage("{" + head + "," + work + ",\"message_type\":5,\"method_status\":3,\"data\":null,\"error_code\":\"E7\",\"error_text\":\"jammed\",\"troubleshoot\":2}");
             Assert.Equal((3, "E7", "jammed", 2), (failed.MethodStatus, failed.ErrorCode, failed.ErrorText, failed.Troubleshoot));
+            Assert.Null(failed.Data);
         }
 
         [Fact]
