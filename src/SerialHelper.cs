@@ -139,7 +139,7 @@ namespace RalvaVio.Automation.Library.HxDriverLib {
                         // Hex mode splits on sep and parses each token as base 16, e.g. "01 03 0A"
                         // → {0x01, 0x03, 0x0A}. A token that isn't hex throws, and the exception
                         // is logged and rethrown.
-                        byte[] buffer = command.Split(sep).AsParallel().Select(x => Convert.ToByte(x, 16)).ToArray();
+                        byte[] buffer = command.Split(sep).AsParallel().AsOrdered().Select(x => Convert.ToByte(x, 16)).ToArray();
                         serialPort.Write(buffer, 0, buffer.Length);
                     }
                     else

@@ -152,9 +152,9 @@ namespace RalvaVio.Automation.Library.HxDriverLib
                 try
                 {
                     // Each token must be one hex byte, such as "01 0A FF"; a doubled separator
-                    // yields an empty token and Convert.ToByte throws. AsOrdered is not used, so
-                    // byte order across the parallel query is not guaranteed here.
-                    byte[] cmdBytes = hexCmd.Split(sep).AsParallel().Select(x => Convert.ToByte(x, 16)).ToArray();
+                    // yields an empty token and Convert.ToByte throws. AsOrdered keeps the bytes
+                    // in the order of the tokens.
+                    byte[] cmdBytes = hexCmd.Split(sep).AsParallel().AsOrdered().Select(x => Convert.ToByte(x, 16)).ToArray();
                     serialPort.Write(cmdBytes, 0, cmdBytes.Length);
                 }
                 catch (TimeoutException te)

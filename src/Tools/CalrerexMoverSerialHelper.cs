@@ -70,9 +70,8 @@ namespace RalvaVio.Automation.Library.HxDriverLib.Tools
                         mSendMessage = command.Replace(" ", "");
 
                         mBusy = true;
-                        // AsParallel does not change the byte order here because ToArray keeps the
-                        // source order of the pieces.
-                        byte[] writeBuffer = command.Split(sep).AsParallel()
+                        // AsOrdered keeps the bytes in the order of the pieces.
+                        byte[] writeBuffer = command.Split(sep).AsParallel().AsOrdered()
                                                    .Select(x => Convert.ToByte(x, 16))
                                                    .ToArray();
                         mSerialPort.Write(writeBuffer, 0, writeBuffer.Length);
