@@ -221,15 +221,15 @@ namespace RalvaVio.Automation.Library.HxDriverLib {
         /// <param name="b"></param>
         /// <param name="offset"></param>
         /// <param name="count"></param>
-        public void Read(byte[] b, int offset, int count)
+        public int Read(byte[] b, int offset, int count)
         {
             lock (m_rLock)
             {
                 try
                 {
-                    // SerialPort.Read may return after filling fewer than count bytes, and that
-                    // number is not passed on to the caller.
-                    serialPort.Read(b, offset, count);
+                    // SerialPort.Read may return after filling fewer than count bytes; that number
+                    // is returned.
+                    return serialPort.Read(b, offset, count);
                 }
                 catch (TimeoutException ex)
                 {

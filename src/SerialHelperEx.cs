@@ -241,16 +241,15 @@ namespace RalvaVio.Automation.Library.HxDriverLib
         }
 
         
-        public void ReadBytes(byte[] b, int offset, int count)
+        public int ReadBytes(byte[] b, int offset, int count)
         {
 
             lock (m_rLock)
             {
                 try
                 {
-                   // The count actually read is discarded, so fewer than count bytes may be filled
-                   // when the call returns.
-                   serialPort.Read(b, offset, count);
+                   // Returns the count actually read, which may be fewer than count.
+                   return serialPort.Read(b, offset, count);
                 }
                 catch (TimeoutException te)
                 {

@@ -71,11 +71,12 @@ namespace HxDriverLib.Tests
 
                 pty.Device.Write("OK\n");
                 Assert.Equal("OK", port.Read());
-                pty.Device.Write(new byte[] { 0x10, 0x20, 0x30, 0x40 }, 0, 4);
+                pty.Device.Write(new byte[] { 0x10, 0x20, 0x30 }, 0, 3);
                 Thread.Sleep(200);
-                byte[] bytes = new byte[3];
-                port.Read(bytes, 0, 3);
-                Assert.Equal(new byte[] { 0x10, 0x20, 0x30 }, bytes);
+                byte[] bytes = new byte[4];
+                Assert.Equal(3, port.Read(bytes, 0, 4));
+                Assert.Equal(new byte[] { 0x10, 0x20, 0x30, 0 }, bytes);
+                pty.Device.Write(new byte[] { 0x40 }, 0, 1);
                 Assert.Equal(0x40, port.ReadByte());
 
                 pty.Device.Write("stale");
@@ -117,9 +118,9 @@ namespace HxDriverLib.Tests
                 pty.Device.Write(new byte[] { 0x7E, 1, 2 }, 0, 3);
                 Thread.Sleep(200);
                 Assert.Equal(0x7E, port.ReadByte());
-                byte[] bytes = new byte[2];
-                port.ReadBytes(bytes, 0, 2);
-                Assert.Equal(new byte[] { 1, 2 }, bytes);
+                byte[] bytes = new byte[3];
+                Assert.Equal(2, port.ReadBytes(bytes, 0, 3));
+                Assert.Equal(new byte[] { 1, 2, 0 }, bytes);
 
                 pty.Device.Write("stale");
                 Thread.Sleep(200);
