@@ -1,6 +1,7 @@
 using Modbus.Device;
 using System;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 
 namespace RalvaVio.Automation.Library.HxDriverLib.Tools
 {
@@ -30,6 +31,7 @@ namespace RalvaVio.Automation.Library.HxDriverLib.Tools
             }
             catch (Exception ex)
             {
+                mClient.Close();
                 LogConstant.logger.Print(string.Format("ValveSet failed to connect to {0}, {1}", mIPAddress + "," + mPortNumber, ex.ToString()));
                 return false;
             }
@@ -43,13 +45,12 @@ namespace RalvaVio.Automation.Library.HxDriverLib.Tools
         }
         public void WriteSingleRegister(int slaveAdd, int startAdd, ushort value)
         {
-            // The returned task is not awaited, so write errors are never seen by the caller and
-            // this method returns before the write completes.
-            master.WriteSingleRegisterAsync((byte)slaveAdd, (ushort)startAdd, value);
+            // Waits for the write, so a write error is thrown to the caller.
+            master.WriteSingleRegisterAsync((byte)slaveAdd, (ushort)startAdd, value).GetAwaiter().GetResult();
         }
-        public void WriteMultipleRegistersAsync(int slaveAdd, int startAdd, ushort[] values)
+        public Task WriteMultipleRegistersAsync(int slaveAdd, int startAdd, ushort[] values)
         {
-            master.WriteMultipleRegistersAsync((byte)slaveAdd, (ushort)startAdd, values);
+            return master.WriteMultipleRegistersAsync((byte)slaveAdd, (ushort)startAdd, values);
         }
         public ushort ReadHoldingRegisters(int slaveAdd, int startAdd, int nOp)
         {
@@ -68,9 +69,9 @@ namespace RalvaVio.Automation.Library.HxDriverLib.Tools
             var ret = master.ReadCoils((byte)slaveAdd, (ushort)startAdd, (ushort)nOp);
             return ret[0];
         }
-        public void WriteSingleCoilAsync(int slaveAdd, int startAdd, bool value)
+        public Task WriteSingleCoilAsync(int slaveAdd, int startAdd, bool value)
         {
-            master.WriteSingleCoilAsync((byte)slaveAdd, (ushort)startAdd, value);
+            return master.WriteSingleCoilAsync((byte)slaveAdd, (ushort)startAdd, value);
         }
     }
 }

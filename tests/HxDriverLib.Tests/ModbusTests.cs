@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using RalvaVio.Automation.Library.HxDriverLib.Tools;
 using Xunit;
 
@@ -76,13 +77,16 @@ namespace HxDriverLib.Tests
         }
 
         [Fact]
-        public void ConnectFailsWhereNothingListensAndReadsPastTheRegistersThrow()
+        public async Task ConnectFailsWhereNothingListensAndReadsAndWritesPastTheRegistersThrow()
         {
             Assert.False(new ModbusTcpComm("127.0.0.1", ModbusDevice.FreePort()).Connect());
 
             ModbusTcpComm comm = new ModbusTcpComm("127.0.0.1", device.Port);
             Assert.True(comm.Connect());
             Assert.Throws<IOException>(() => comm.ReadHoldingRegisters(1, 99, 2));
+            Assert.Throws<IOException>(() => comm.WriteSingleRegister(1, 150, 1));
+            await Assert.ThrowsAsync<IOException>(() => comm.WriteMultipleRegistersAsync(1, 99, new ushort[] { 1, 2 }));
+            await Assert.ThrowsAsync<IOException>(() => comm.WriteSingleCoilAsync(1, 150, true));
             comm.Disconnect();
         }
     }
