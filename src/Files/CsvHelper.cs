@@ -20,8 +20,8 @@ namespace RalvaVio.Automation.Library.HxDriverLib.Files
         {
             DataTable dt = new DataTable();
 
-            FileStream fs = new FileStream(fullFileName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-            StreamReader sr = new StreamReader(fs, Encoding.Default);
+            using FileStream fs = new FileStream(fullFileName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
+            using StreamReader sr = new StreamReader(fs, Encoding.Default);
             string strLine = "";
             
             string[] records;

@@ -12,7 +12,7 @@ namespace RalvaVio.Automation.Library.HxDriverLib.Files
         /// </summary>
         public static JObject ReadFile(string path)
         {
-            StreamReader sReader = File.OpenText(path);
+            using StreamReader sReader = File.OpenText(path);
             JsonTextReader jReader = new JsonTextReader(sReader);
             JObject json = (JObject)JToken.ReadFrom(jReader);
             sReader.Close();
