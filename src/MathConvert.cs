@@ -37,8 +37,7 @@ namespace RalvaVio.Automation.Library.HxDriverLib {
             // Accepts upper or lower case and an optional 0x prefix. Eight digits above 7FFFFFFF
             // come back negative, e.g. "FFFFFFFF" → -1. A null string gives 0 and non-hex text
             // throws FormatException.
-            int bazinga = Convert.ToInt32(HexValue, 16);
-            return bazinga;
+            return Convert.ToInt32(HexValue, 16);
         }
 
         #region Byte字节转为HexString16进制字串
