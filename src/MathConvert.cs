@@ -149,7 +149,7 @@ namespace RalvaVio.Automation.Library.HxDriverLib {
             UInt16 polynomial = 0xA001;//0xA001
             for (int i = 0; i < pDataBytes.Length; i++)
             {
-                crc ^= (Byte)pDataBytes[i];
+                crc ^= pDataBytes[i];
                 for (int j = 0; j < 8; j++)
                 {
                     if ((crc & 1) == 1)
@@ -182,7 +182,7 @@ namespace RalvaVio.Automation.Library.HxDriverLib {
             UInt16 polynomial = 0xA001;//0xA001
             for (int i = 0; i < pDataBytes.Length; i++)
             {
-                crc ^= (Byte)pDataBytes[i];
+                crc ^= pDataBytes[i];
                 for (int j = 0; j < 8; j++)
                 {
                     if ((crc & 1) == 1)
@@ -214,7 +214,7 @@ namespace RalvaVio.Automation.Library.HxDriverLib {
             UInt16 polynomial = 0xA001;//0xA001
             for (int i = 0; i < pDataBytes.Length; i++)
             {
-                crc ^= (Byte)pDataBytes[i];
+                crc ^= pDataBytes[i];
 
                 for (int j = 0; j < 8; j++)
                 {
@@ -248,7 +248,7 @@ namespace RalvaVio.Automation.Library.HxDriverLib {
             UInt16 polynomial = 0xA001;//0xA001
             for (int i = 0; i < pDataBytes.Length; i++)
             {
-                crc ^= (Byte)pDataBytes[i];
+                crc ^= pDataBytes[i];
 
                 for (int j = 0; j < 8; j++)
                 {
