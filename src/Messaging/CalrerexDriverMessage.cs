@@ -248,7 +248,7 @@ namespace RalvaVio.Automation.Library.HxDriverLib.Messaging
 
         private int m_iConnected;
         private int m_iEquipmentStatus;
-        private long m_dtExpiredTimestamp;
+        private long m_lExpiredTime;
 
 
         public JObject Data
@@ -307,7 +307,7 @@ namespace RalvaVio.Automation.Library.HxDriverLib.Messaging
         {
             get
             {
-                return m_dtExpiredTimestamp;
+                return m_lExpiredTime;
             }
         }
 
@@ -332,13 +332,13 @@ namespace RalvaVio.Automation.Library.HxDriverLib.Messaging
 
             if (jMsgObject.ContainsKey("expired_time"))
             {
-                m_dtExpiredTimestamp = jMsgObject.Value<long>("expired_time");
+                m_lExpiredTime = jMsgObject.Value<long>("expired_time");
             }
             else
             {
                 // With no expired_time the response is treated as never expiring, using the tick
                 // count of DateTime.MaxValue.
-                m_dtExpiredTimestamp = DateTime.MaxValue.Ticks;
+                m_lExpiredTime = DateTime.MaxValue.Ticks;
             }
 
             if (MessageType != MESSAGE_TYPE_HEARTBEAT)
