@@ -676,9 +676,7 @@ namespace RalvaVio.Automation.Library.HxDriverLib.Messaging
 
         public override JObject ToJObject()
         {
-            JObject jsonRet = m_jsonError;
-
-            return jsonRet;
+            return m_jsonError;
         }
         public override string ToString()
         {
